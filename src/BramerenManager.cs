@@ -105,6 +105,23 @@ public class Asset{
     }
 }
 
+//AR状态
+public enum ARSTATUS{
+	UNAVAILABLE,
+	AVAILABLE,
+	INITIALIZED
+}
+
+//zip下载状态
+public enum DOWNSTATUS{
+	DOWNING,
+	DOWNEND,
+	DOWNERROR,
+	EXTRACTING,
+	EXTRACTEND,
+	EXTRACTERROR
+}
+
 //自定义Java 接口
 public class BramerenManager : MonoBehaviour {
 	private string androidJavaClass = "com.ralnovex.artroncloudpic.ConnectUnityToAndroid";  
@@ -572,7 +589,7 @@ public class BramerenManager : MonoBehaviour {
 
 		// "setup" is optional. When it is present, screenScale must be integer text, and assetPath
 		// is kept in PlayerPrefs across runs.
-		if(json.Contains("setup")){
+		if(json.ContainsKey("setup")){
 			PlayerPrefs.SetString("assetPath",json["setup"]["assetPath"].ToString());
 			Debug.Log("----设置资源SERVER路径:"+PlayerPrefs.GetString("assetPath"));
 			bridge.screenScale = int.Parse(json["setup"]["screenScale"].ToString());

@@ -9,6 +9,20 @@ using UnityEngine.EventSystems;
 
 
 
+public enum PointType {
+
+POPUI,
+
+HTML,
+
+VIDEO,
+
+JSON
+
+}
+
+
+
 public class Point : MonoBehaviour,IPointerClickHandler
 
 {
