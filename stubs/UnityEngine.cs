@@ -109,8 +109,6 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
-        public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
-        public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name + " (" + GetType().Name + ")";
 
         public static void Destroy(Object o)
