@@ -154,7 +154,7 @@ public static class Host
         popUI.AddComponent<PointPopUI>().image = image.AddComponent<Image>();
 
         Point popPoint = NewPoint("PointPOPUI", PointType.POPUI);
-        popPoint.pOPUISetting.textures = new[] { Frame("pop0"), Frame("pop1") };
+        popPoint.pOPUISetting.textures = new[] { BlankTexture("pop0"), BlankTexture("pop1") };
         popPoint.pOPUISetting.FPS = 5;
         popPoint.pOPUISetting.idleTime = 0;
         NewPoint("PointHTML", PointType.HTML).hTMLSetting.url = "http://localhost:8000/point.html";
@@ -176,7 +176,7 @@ public static class Host
         return point;
     }
 
-    static Texture2D Frame(string name)
+    static Texture2D BlankTexture(string name)
     {
         Texture2D texture = new Texture2D(200, 100);
         texture.name = name;
