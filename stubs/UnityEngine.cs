@@ -72,10 +72,10 @@ namespace UnityEngine
             Output.AppendLine(line);
         }
 
-        internal static IEnumerable<T> Live<T>() =>
+        internal static List<T> Live<T>() =>
             objects.Where(go => go.activeInHierarchy).SelectMany(go => go.components).OfType<T>().ToList();
 
-        static List<MonoBehaviour> Behaviours() => Live<MonoBehaviour>().ToList();
+        static List<MonoBehaviour> Behaviours() => Live<MonoBehaviour>();
 
         internal static void Call(Component component, string method)
         {
