@@ -27,7 +27,7 @@ namespace UnityEngine
 
         // Nothing left for a frame to do: no coroutine waits, no scene load is queued, no Start is due.
         public static bool Idle => coroutines.Count == 0 && pendingScene == null
-            && !Behaviours().Any(behaviour => !behaviour.started && behaviour.enabled);
+            && !Live<MonoBehaviour>().Any(behaviour => !behaviour.started && behaviour.enabled);
 
         public static void Frame(float deltaTime)
         {
@@ -40,13 +40,13 @@ namespace UnityEngine
                     if (go.transform.parent == null && !go.kept) go.Kill();
                 SceneManager.Loaded(new Scene { name = activeScene });
             }
-            foreach (MonoBehaviour behaviour in Behaviours())
+            foreach (MonoBehaviour behaviour in Live<MonoBehaviour>())
                 if (!behaviour.started && behaviour.enabled && !behaviour.destroyed)
                 {
                     behaviour.started = true;
                     Call(behaviour, "Start");
                 }
-            foreach (MonoBehaviour behaviour in Behaviours())
+            foreach (MonoBehaviour behaviour in Live<MonoBehaviour>())
                 if (behaviour.started && behaviour.enabled && !behaviour.destroyed) Call(behaviour, "Update");
             foreach (Coroutine coroutine in coroutines.ToList())
                 if (!coroutine.Step()) coroutines.Remove(coroutine);
@@ -75,7 +75,6 @@ namespace UnityEngine
         internal static List<T> Live<T>() =>
             objects.Where(go => go.activeInHierarchy).SelectMany(go => go.components).OfType<T>().ToList();
 
-        static List<MonoBehaviour> Behaviours() => Live<MonoBehaviour>();
 
         internal static void Call(Component component, string method)
         {
