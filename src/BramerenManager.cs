@@ -194,8 +194,9 @@ public class BramerenManager : MonoBehaviour {
 		resourceLoaderTracker = GetComponent<ResourceLoaderTracker>();
 		//从其他场景GameObject中获取DontDestroyOnLoad的类(每次新建对象,这个对象持有)
         bridge = FindObjectOfType<Bridge>();
-		// Native calls are skipped only when isEditor is true, which is only on the macOS editor.
-		isEditor = (Application.platform == RuntimePlatform.OSXEditor);
+		// Native calls are skipped when isEditor is true, which is in the macOS, Windows and Linux editors.
+		isEditor = (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor
+			|| Application.platform == RuntimePlatform.LinuxEditor);
 		
 		//设置AR初始化状态
 		if (SceneManager.GetActiveScene().name == "1Idle") {
@@ -364,6 +365,7 @@ public class BramerenManager : MonoBehaviour {
     public void RecoReady(){
 		Debug.Log("----请求Unity Vuforia状态");
 		PlayerPrefs.SetInt("stateRequestFromiOS", 1);
+		stateRequestFromiOS = true;
 	}
 
 	//unity请求下载zip状态

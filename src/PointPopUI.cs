@@ -89,7 +89,7 @@ if(mCanvas.enabled) DrawAnimation();
 public void open(GameObject point, Point.Setting setting){
 
 // audioSync is kept on the shared Bridge while the popup is open and cleared on close.
-bridge.audioSync = setting.audioSync;
+if(bridge!=null) bridge.audioSync = setting.audioSync;
 
 
 
@@ -167,7 +167,7 @@ pointSetting = null;
 
 
 
-bridge.audioSync = false;
+if(bridge!=null) bridge.audioSync = false;
 
 
 

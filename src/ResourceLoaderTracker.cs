@@ -247,9 +247,9 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 			if (!Directory.Exists(localPath)) {
 				Directory.CreateDirectory(localPath);
 			}
-			if (!File.Exists(localPath + paras.bundleFile + "_" + paras.version)) {
-				File.WriteAllBytes(localPath + paras.bundleFile + "_" + paras.version, www.bytes);
-				Debug.Log("----文件写入本地成功:" + localPath + paras.bundleFile + "_" + paras.version);
+			if (!File.Exists(localPath + paras.bundleFile + (paras.version == string.Empty ? string.Empty : "_" + paras.version))) {
+				File.WriteAllBytes(localPath + paras.bundleFile + (paras.version == string.Empty ? string.Empty : "_" + paras.version), www.bytes);
+				Debug.Log("----文件写入本地成功:" + localPath + paras.bundleFile + (paras.version == string.Empty ? string.Empty : "_" + paras.version));
 			} else {
 				Debug.Log("----文件写入失败！");
 			}
@@ -374,7 +374,15 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 		while ((zip = zipInStream.GetNextEntry()) != null)
 		{
 			Debug.Log("----文件:" + zip.Name + ", zipStream: " + zipInStream);
-			UnzipFile(zip, zipInStream, dirPath);
+			try {
+				UnzipFile(zip, zipInStream, dirPath);
+			}
+			catch (Exception) {
+				Debug.Log("----解压失败");
+				bramerenManager.DownStatus(DOWNSTATUS.EXTRACTERROR);
+				zipInStream.Close();
+				throw;
+			}
 			doneCount ++;
 			if (doneCount % indicatorStep == 0)
 				yield return new WaitForEndOfFrame();
@@ -414,6 +422,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 				}
 				else
 				{
+					System.IO.Directory.CreateDirectory(Path.GetDirectoryName(path));
 					System.IO.FileStream fileStream = null;
 					if (System.IO.File.Exists(path))
 						System.IO.File.Delete(path);
@@ -438,7 +447,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 		}
 		catch (System.Exception)
 		{
-			throw new System.Exception();
+			throw;
 		}
 	}
 

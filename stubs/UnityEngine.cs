@@ -489,7 +489,7 @@ namespace UnityEngine
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public enum Space { World, Self }
-    public enum RuntimePlatform { OSXEditor, Android }
+    public enum RuntimePlatform { OSXEditor, WindowsEditor, LinuxEditor, Android }
 
     // A phone: no mouse; the host sets the touches of a frame, and a touch counts as a key.
     public static class Input

@@ -162,11 +162,12 @@ public class JobTests : IDisposable
     [Fact]
     public void DownZipData_SavesAndUnzipsIntoTheVersionFolder()
     {
-        Package("pkg.zip");
+        Package("pkg.zip", ("img/a.png", "png"));
         string printed = DownZip("pkg.zip", "1");
         string[] statuses = printed.Split('\n').Where(line => line.StartsWith("native: _DownStatus")).Select(line => line.Trim()).ToArray();
         Assert.Equal(new[] { "native: _DownStatus(0)", "native: _DownStatus(3)", "native: _DownStatus(1)", "native: _DownStatus(4)" }, statuses);
         Assert.True(File.Exists(data + "/local/pkg_1/main.json"));
+        Assert.True(File.Exists(data + "/local/pkg_1/img/a.png"));
         Assert.False(File.Exists(data + "/local/pkg.zip"));
     }
 
@@ -227,9 +228,10 @@ public class JobTests : IDisposable
     }
 
     [Fact]
-    public void RecoReady_SetsTheRequestFlag()
+    public void RecoReady_SetsTheRequestFlagAndResendsTheArStatus()
     {
-        Run("BramerenManager RecoReady");
+        StartReco("CLOUD");
+        Assert.Contains("native: _ARStatus(2)", Run("BramerenManager RecoReady"));
         Assert.Equal(1, PlayerPrefs.GetInt("stateRequestFromiOS"));
     }
 
@@ -384,6 +386,12 @@ public class JobTests : IDisposable
         DownZip("pkg.zip", "2");
         Assert.Equal(new[] { "pkg_2" }, Directory.GetDirectories(data + "/local").Select(Path.GetFileName));
         Assert.Contains("native: _DownStatus(2)", DownZip("missing.zip", "1"));
+        Package("cut.zip");
+        byte[] zip = File.ReadAllBytes(served + "/cut.zip");
+        File.WriteAllBytes(served + "/cut.zip", zip[..(zip.AsSpan().IndexOf("PK\u0001\u0002"u8) - 10)]);
+        string printed = DownZip("cut.zip", "1");
+        Assert.Contains("native: _DownStatus(5)", printed);
+        Assert.DoesNotContain("native: _DownStatus(4)", printed);
     }
 
     [Fact]
