@@ -247,9 +247,10 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 			if (!Directory.Exists(localPath)) {
 				Directory.CreateDirectory(localPath);
 			}
-			if (!File.Exists(localPath + paras.bundleFile + (paras.version == string.Empty ? string.Empty : "_" + paras.version))) {
-				File.WriteAllBytes(localPath + paras.bundleFile + (paras.version == string.Empty ? string.Empty : "_" + paras.version), www.bytes);
-				Debug.Log("----文件写入本地成功:" + localPath + paras.bundleFile + (paras.version == string.Empty ? string.Empty : "_" + paras.version));
+			string localFile = localPath + paras.bundleFile + (paras.version == string.Empty ? string.Empty : "_" + paras.version);
+			if (!File.Exists(localFile)) {
+				File.WriteAllBytes(localFile, www.bytes);
+				Debug.Log("----文件写入本地成功:" + localFile);
 			} else {
 				Debug.Log("----文件写入失败！");
 			}
