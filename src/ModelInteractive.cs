@@ -29,16 +29,16 @@ bool flag_Roable=true;
 private DateTime oldTime;
 private DateTime nowTime;
 
-private BramerenManager yt;
+private BramerenManager bramerenManager;
 
 
 void Start()
 {
-yt =GameObject.FindObjectOfType<BramerenManager>();
+bramerenManager =GameObject.FindObjectOfType<BramerenManager>();
 
 // Stops when there is no target, or, outside cloud recognition, when the first child renderer is
 // hidden because the image is not tracked; this needs at least one child Renderer.
-if(target==null||(!yt.IsCloudReco&&!this.GetComponentsInChildren<Renderer>()[0].enabled)) return;
+if(target==null||(!bramerenManager.IsCloudReco&&!this.GetComponentsInChildren<Renderer>()[0].enabled)) return;
 Debug.Log("----模型交互----:"+target);
 //make the rigidbody not change rotation   
 if (target.gameObject.GetComponent<Rigidbody>())
@@ -50,7 +50,7 @@ oldTime=System.DateTime.Now;
 }
 void Update()
 {
-if(target==null||(!yt.IsCloudReco&&!this.GetComponentsInChildren<Renderer>()[0].enabled)) return;
+if(target==null||(!bramerenManager.IsCloudReco&&!this.GetComponentsInChildren<Renderer>()[0].enabled)) return;
 
 nowTime=System.DateTime.Now;
 // Wrapping ticks in TimeSpan and taking Duration gives the absolute time since oldTime.

@@ -92,7 +92,7 @@ private void  openContent (PointType type){
 
 
 // Both lookups run on every click and return null if no such object is in a loaded scene.
-BramerenManager yTRecoScr = GameObject.FindObjectOfType<BramerenManager>();
+BramerenManager bramerenManager = GameObject.FindObjectOfType<BramerenManager>();
 
 
 
@@ -119,7 +119,7 @@ case PointType.HTML:
 
 
 
-yTRecoScr.recoSucceedtoHTML (hTMLSetting.url);
+bramerenManager.recoSucceedtoHTML (hTMLSetting.url);
 
 
 
@@ -131,7 +131,7 @@ case PointType.VIDEO:
 
 
 
-yTRecoScr.recoSucceedtoPlayVideo (vIDEOSetting.path);
+bramerenManager.recoSucceedtoPlayVideo (vIDEOSetting.path);
 
 
 
@@ -144,7 +144,7 @@ case PointType.JSON:
 
 
 // id is trimmed and quoted, but data is inserted raw, so it must already be valid JSON text.
-yTRecoScr.recoSucceed ("{\"id\":\""+jSONSetting.id.Trim()+"\",\"data\":"+jSONSetting.data+"}");
+bramerenManager.recoSucceed ("{\"id\":\""+jSONSetting.id.Trim()+"\",\"data\":"+jSONSetting.data+"}");
 
 break;
 
