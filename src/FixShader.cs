@@ -28,13 +28,13 @@ shaders = new List<string>(6);
 
 
 
-MeshRenderer[] ms = GetComponentsInChildren<MeshRenderer>();
+MeshRenderer[] meshRenderers = GetComponentsInChildren<MeshRenderer>();
 
-int tA =ms.Length;
+int rendererCount =meshRenderers.Length;
 
 
 
-for (int i = 0; i < tA; i++)  
+for (int i = 0; i < rendererCount; i++)  
 
 
 
@@ -44,7 +44,7 @@ for (int i = 0; i < tA; i++)
 
 
 
-for (int j = 0, length = ms[i].materials.Length; j < length; j++)
+for (int j = 0, length = meshRenderers[i].materials.Length; j < length; j++)
 
 
 
@@ -55,7 +55,7 @@ for (int j = 0, length = ms[i].materials.Length; j < length; j++)
 
 // Reading .materials gives per-renderer material instances, so the shader change does not touch
 // shared materials.
-Material m = ms[i].materials[j];
+Material m = meshRenderers[i].materials[j];
 
 
 
@@ -69,22 +69,13 @@ shaders.Add(m.shader.name);
 
 
 
-SkinnedMeshRenderer[] ms1 = GetComponentsInChildren<SkinnedMeshRenderer>();
+SkinnedMeshRenderer[] skinnedMeshRenderers = GetComponentsInChildren<SkinnedMeshRenderer>();
 
-tA =ms1.Length;
-
-
-
-for (int i = 0; i < tA; i++)  
+rendererCount =skinnedMeshRenderers.Length;
 
 
 
-{
-
-
-
-
-for (int j = 0, length = ms1[i].materials.Length; j < length; j++)
+for (int i = 0; i < rendererCount; i++)  
 
 
 
@@ -92,7 +83,16 @@ for (int j = 0, length = ms1[i].materials.Length; j < length; j++)
 
 
 
-Material m = ms1[i].materials[j];
+
+for (int j = 0, length = skinnedMeshRenderers[i].materials.Length; j < length; j++)
+
+
+
+{
+
+
+
+Material m = skinnedMeshRenderers[i].materials[j];
 
 
 
