@@ -181,7 +181,7 @@ public class BramerenManager : MonoBehaviour {
 	private CloudRecoBehaviour cloudRecoBehaviour;
 	private ResourceLoaderTracker resourceLoaderTracker;
 	private bool stateRequestFromiOS;
-	private bool fristReco;
+	private bool firstReco;
 
 	// Use this for initialization
 	void Awake () {
@@ -203,7 +203,7 @@ public class BramerenManager : MonoBehaviour {
 			bridge.arStatus = ARSTATUS.UNAVAILABLE;
 			ARStatus (bridge.arStatus);
 		} else {
-			fristReco = true;
+			firstReco = true;
 			stateRequestFromiOS = true;
 		}
 
@@ -233,9 +233,9 @@ public class BramerenManager : MonoBehaviour {
 		}
 
 		// Local mode loads its data only once, on the first frame Vuforia is enabled.
-		if (fristReco && !IsCloudReco) {
+		if (firstReco && !IsCloudReco) {
 			if (VuforiaRuntimeUtilities.IsVuforiaEnabled ()) {
-				fristReco = false;
+				firstReco = false;
 				loadLocalData();
 				bridge.recoReady = true;
 

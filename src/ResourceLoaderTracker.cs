@@ -22,7 +22,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 	private bool showDownProgress = false;
 	private string assetSubPath = string.Empty;
 	private bool cloudRecoFound = false;
-	private bool cloudRecoFoundFristShowModel = true;
+	private bool cloudRecoFoundFirstShowModel = true;
 	private BramerenManager bramerenManager;
 
 	private TrackableBehaviour mTrackableBehaviour;
@@ -64,9 +64,9 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 				else
 					downProgress.enabled = false;
 			}
-			if (cloudRecoTarget.FindChild("model") != null && cloudRecoFound && cloudRecoFoundFristShowModel) {
+			if (cloudRecoTarget.FindChild("model") != null && cloudRecoFound && cloudRecoFoundFirstShowModel) {
 				OnTrackingFound();
-				cloudRecoFoundFristShowModel = false;
+				cloudRecoFoundFirstShowModel = false;
 			}
 
 		}
@@ -93,13 +93,13 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 		} else {
 			Debug.Log("----ResourceLoaderTracker----丢失");
 			cloudRecoFound = false;
-			cloudRecoFoundFristShowModel = true;
+			cloudRecoFoundFirstShowModel = true;
 			if ((bool)bramerenManager.IsCloudReco)
-				destoryModel();
+				destroyModel();
 		}
 	}
 
-	private void destoryModel() 
+	private void destroyModel() 
 	{
 		Transform _model = cloudRecoTarget.FindChild("model");
 		if (_model != null) {
@@ -113,8 +113,8 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 	public void resetCloudReco() 
 	{
 		cloudRecoFound = false;
-		cloudRecoFoundFristShowModel = true;
-		destoryModel();
+		cloudRecoFoundFirstShowModel = true;
+		destroyModel();
 	}
 
 	private void OnTrackingFound()
@@ -183,14 +183,14 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 			}
 		}
 
-		string[] floders = Directory.GetDirectories(path);
-		foreach (string floder in floders)
+		string[] folders = Directory.GetDirectories(path);
+		foreach (string folder in folders)
 		{
-			string[] _file = floder.Substring(path.LastIndexOf('/') + 1).Split('_');
+			string[] _file = folder.Substring(path.LastIndexOf('/') + 1).Split('_');
 			if (_file.Length > 1 && _file[0] == filename && _file[1] != newVersion)
 			{
-				Debug.Log("----删除历史版本Folder: " + floder);
-				deleteDirectory(floder);
+				Debug.Log("----删除历史版本Folder: " + folder);
+				deleteDirectory(folder);
 			}
 		}
 	}
@@ -202,8 +202,8 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 		{
 			File.Delete(file);
 		}
-		string[] floders = Directory.GetDirectories(folder);
-		foreach (string fd in floders)
+		string[] folders = Directory.GetDirectories(folder);
+		foreach (string fd in folders)
 		{
 			deleteDirectory(fd);
 		}
@@ -469,7 +469,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 		return false;
 	}
 
-	bool initLocalSence(MainData mainData) {
+	bool initLocalScene(MainData mainData) {
 		Debug.Log ("----initLocalSence start");
 		Parameters paras = new Parameters();
 		paras.bundleFile = mainData.bundle;
@@ -499,7 +499,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 			bridge.localRecoHtmls = mainData.htmls;
 			bridge.localRecoVideos = mainData.videos;
 			bridge.localRecoJsons = mainData.jsons;
-			yield return initLocalSence(mainData);
+			yield return initLocalScene(mainData);
 			Debug.Log("----loadLocalData end");
 		}
 		www.Dispose();
