@@ -124,49 +124,49 @@ public enum DOWNSTATUS{
 
 //自定义Java 接口
 public class BramerenManager : MonoBehaviour {
-	private string androidJavaClass = "com.ralnovex.artroncloudpic.ConnectUnityToAndroid";  
+	private string androidJavaClassName = "com.ralnovex.artroncloudpic.ConnectUnityToAndroid";  
 	/// <summary>
 	/// Each native call opens a fresh handle to the Android class, and using disposes it after the
 	/// call.
 	/// </summary>
 	private void _RecoSucceed (string jsonstr) {
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (this.androidJavaClass)) {
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (androidJavaClassName)) {
 			androidJavaClass.CallStatic ("_RecoSucceed", jsonstr);
 		}
 	}
 	private void _RecoSucceedtoHTML (string url) {
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (this.androidJavaClass)) {
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (androidJavaClassName)) {
 			androidJavaClass.CallStatic ("_RecoSucceedtoHTML", url);
 		}
 	}
 	private void _ARStatus (int status) {
 		Debug.Log("UNITY_ANDROID");
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (this.androidJavaClass)) {
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (androidJavaClassName)) {
 			androidJavaClass.CallStatic ("_ARStatus", status);
 		}
 	}
 	private void _AlertMessage (string msg) {
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (this.androidJavaClass)) {
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (androidJavaClassName)) {
 			androidJavaClass.CallStatic ("_AlertMessage", msg);
 		}
 	}
 	private void _TotalCache (float length) {
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (this.androidJavaClass)) {
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (androidJavaClassName)) {
 			androidJavaClass.CallStatic ("_TotalCache", length);
 		}
 	}
 	private void _RecoSucceedtoPlayVideo (string url) {
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (this.androidJavaClass)) {
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (androidJavaClassName)) {
 			androidJavaClass.CallStatic ("_RecoSucceedtoPlayVideo", url);
 		}
 	}
 	private void _DownStatus (int status) {
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (this.androidJavaClass)) {
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (androidJavaClassName)) {
 			androidJavaClass.CallStatic ("_DownStatus", status);
 		}
 	}
 	private void _DownProgress (float percent) {
-		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (this.androidJavaClass)) {
+		using (AndroidJavaClass androidJavaClass = new AndroidJavaClass (androidJavaClassName)) {
 			androidJavaClass.CallStatic ("_DownProgress", percent);
 		}
 	}
@@ -371,18 +371,16 @@ public class BramerenManager : MonoBehaviour {
 	//unity请求下载zip状态
 	public void DownStatus(DOWNSTATUS status){
 		Debug.Log ("----Zip下载状态：" + status);
-		int temp = (int)status;
 		if (!isEditor) {
-			_DownStatus (temp);
+			_DownStatus ((int)status);
 		}
 	}
 
 	//unity请求下载AR资源状态
 	public void ARStatus(ARSTATUS status){
 		Debug.Log ("----AR状态：" + status);
-		int temp = (int)status;
 		if (!isEditor) {
-			_ARStatus (temp);
+			_ARStatus ((int)status);
 		}
 	}
 
