@@ -40,7 +40,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 	{
 		bramerenManager = GetComponent<BramerenManager>();
 		bridge = FindObjectOfType<Bridge>();
-		if ((bool)bramerenManager.IsCloudReco) {
+		if (bramerenManager.IsCloudReco) {
 			mTrackableBehaviour = cloudRecoTarget.GetComponent<TrackableBehaviour>();
 			if (mTrackableBehaviour) {
 				mTrackableBehaviour.RegisterTrackableEventHandler(this);
@@ -53,8 +53,8 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 
 	void Update() 
 	{
-		if ((bool)bramerenManager.IsCloudReco && (bool)cloudRecoTarget) {
-			if ((bool)downProgress) {
+		if (bramerenManager.IsCloudReco && cloudRecoTarget) {
+			if (downProgress) {
 				if (showDownProgress && www != null 
 					&& !www.isDone && www.error == null && cloudRecoFound)
 				{
@@ -94,7 +94,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 			Debug.Log("----ResourceLoaderTracker----丢失");
 			cloudRecoFound = false;
 			cloudRecoFoundFirstShowModel = true;
-			if ((bool)bramerenManager.IsCloudReco)
+			if (bramerenManager.IsCloudReco)
 				destroyModel();
 		}
 	}
@@ -213,7 +213,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 	public void loadBundle(Parameters paras) 
 	{
 		Debug.Log ("----loadBundle start");
-		paras.isCloudReco = (bool)bramerenManager.IsCloudReco;
+		paras.isCloudReco = bramerenManager.IsCloudReco;
 		string localFile = Application.persistentDataPath + "/" + assetSubPath + paras.subPath + paras.bundleFile 
 			+ (paras.version == string.Empty ? string.Empty : "_" + paras.version);
 		Debug.Log (localFile);
@@ -476,7 +476,7 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 		paras.subPath = mainData.subpath;
 		paras.onlyLocal = true;
 		if (paras.bundleFile != string.Empty) loadBundle(paras);
-		else if (!(bool)bramerenManager.IsCloudReco) loadDataSet();
+		else if (!bramerenManager.IsCloudReco) loadDataSet();
 		Debug.Log ("----initLocalSence end");
 		return true;
 	}
