@@ -403,52 +403,43 @@ public class ResourceLoaderTracker : MonoBehaviour, ITrackableEventHandler
 
 	private static void UnzipFile(ZipEntry zip, ZipInputStream zipInStream, string dirPath)
 	{
-		try
+		if (!string.IsNullOrEmpty(zip.Name))
 		{
-			if (!string.IsNullOrEmpty(zip.Name))
+			string path = dirPath + "/" + zip.Name;
+			if (!IsInsideFolder(path, dirPath))
 			{
-				string path = dirPath;
-				path = path + "/" + zip.Name;
-				if (!IsInsideFolder(path, dirPath))
+				Debug.Log("----跳过目录外的文件:" + zip.Name);
+				return;
+			}
+			if (IsDirectory(path))
+			{
+				if (!System.IO.Directory.Exists(path))
 				{
-					Debug.Log("----跳过目录外的文件:" + zip.Name);
-					return;
-				}
-				if (IsDirectory(path))
-				{
-					if (!System.IO.Directory.Exists(path))
-					{
-						System.IO.Directory.CreateDirectory(path);
-					}
-				}
-				else
-				{
-					System.IO.Directory.CreateDirectory(Path.GetDirectoryName(path));
-					System.IO.FileStream fileStream = null;
-					if (System.IO.File.Exists(path))
-						System.IO.File.Delete(path);
-					fileStream = System.IO.File.Create(path);
-					int size = 2048;
-					byte[] buffer = new byte[2048];
-					while (true)
-					{
-						size = zipInStream.Read(buffer, 0, buffer.Length);
-						if (size > 0)
-						{
-							fileStream.Write(buffer, 0, size);
-						}
-						else
-						{
-							break;
-						}
-					}
-					fileStream.Close();
+					System.IO.Directory.CreateDirectory(path);
 				}
 			}
-		}
-		catch (System.Exception)
-		{
-			throw;
+			else
+			{
+				System.IO.Directory.CreateDirectory(Path.GetDirectoryName(path));
+				if (System.IO.File.Exists(path))
+					System.IO.File.Delete(path);
+				System.IO.FileStream fileStream = System.IO.File.Create(path);
+				int size = 2048;
+				byte[] buffer = new byte[2048];
+				while (true)
+				{
+					size = zipInStream.Read(buffer, 0, buffer.Length);
+					if (size > 0)
+					{
+						fileStream.Write(buffer, 0, size);
+					}
+					else
+					{
+						break;
+					}
+				}
+				fileStream.Close();
+			}
 		}
 	}
 
